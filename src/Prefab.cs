@@ -34,6 +34,40 @@ namespace BrisaFen.Editor.Prefabs
 		IReferenceCollection ReferenceCollection { get; }
 	}
 
+	/// <summary>
+	/// Marks a prefab instance in the scene; its object's Guid is its PrefabGuid.
+	/// </summary>
+	public class Prefab : MonoBehaviour, IPrefab, INestedPrefab
+	{
+		[SerializeField] private GameObject _asset;
+		[SerializeField] private ReferenceCollection _referenceCollection = new ReferenceCollection();
+
+		public UnityEngine.Object Object => this;
+		public Transform Transform => transform;
+		public GameObject GameObject => gameObject;
+
+		public IReferenceCollection ReferenceCollection
+		{
+			get
+			{
+				_referenceCollection.Prefab = this;
+				return _referenceCollection;
+			}
+		}
+
+		public GameObject Asset
+		{
+			get { return _asset; }
+			set { _asset = value; }
+		}
+
+		public string AssetGuid => PrefabAsset.AssetPathToGUID(PrefabAsset.GetAssetPath(Asset));
+		public Guid ObjectGuid => GetComponent<Guid>();
+		public string PrefabGuid => ObjectGuid.Value;
+
+		Prefab INestedPrefab.Prefab => this;
+	}
+
 	[Serializable]
 	public class PrefabAsset
 	{
