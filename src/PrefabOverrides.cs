@@ -121,13 +121,17 @@ namespace BrisaFen.Editor.Prefabs {
 
 		/// <summary>
 		/// Builds one line per component type name, followed by its property paths indented by four
-		/// spaces. No trailing newline.
+		/// spaces. No trailing newline. Returns an empty string when the object has no entry.
 		/// </summary>
 		public string GetObjectOverrides(string[] path)
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 
 			PrefabOverrideObject prefabOverrideObject = GetObjectOverride(path);
+			if (prefabOverrideObject == null)
+			{
+				return string.Empty;
+			}
 
 			for (int i = 0; i < prefabOverrideObject.Count; i++)
 			{

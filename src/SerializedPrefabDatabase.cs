@@ -57,10 +57,9 @@ namespace BrisaFen.Editor.Prefabs
         public Action OnDeserialize;
         
         /// <summary>
-        /// Has no SerializeField attribute, so Unity does not persist this array; it lives only in
-        /// memory.
+        /// Serialized, so the array stored in OnSerialize survives a domain reload.
         /// </summary>
-        private PrefabAsset[] _serializationData;
+        [SerializeField] private PrefabAsset[] _serializationData;
 
         public void Clear() {
             _serializationData = new PrefabAsset[0];

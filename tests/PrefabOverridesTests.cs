@@ -87,6 +87,7 @@ namespace BrisaFen.Editor.Prefabs.Tests
 			scene.Overrides.AddPrefabOverride(path, "GameObject", "m_Name");
 
 			Assert.Equal("Transform\n    a\n    b\nGameObject\n    m_Name", scene.Overrides.GetObjectOverrides(path));
+			Assert.Equal("", scene.Overrides.GetObjectOverrides(new[] { "other" }));
 		}
 
 		[Fact]
