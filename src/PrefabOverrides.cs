@@ -266,7 +266,6 @@ namespace BrisaFen.Editor.Prefabs {
 				return string.Empty;
 			}
 
-			PrefabOverride prefabOverride = prefabOverrideComponent.GetPropertyAt(propertyIndex);
 			stringBuilder.Append("_overrideProperties.Array.data[" + propertyIndex + "]");
 
 			return stringBuilder.ToString();
@@ -286,8 +285,7 @@ namespace BrisaFen.Editor.Prefabs {
 				return null;
 			}
 
-			PrefabOverride prefabOverride = prefabOverrideComponent.GetProperty(property);
-			return prefabOverride;
+			return prefabOverrideComponent.GetProperty(property);
 		}
 
 		/// <summary>
@@ -569,10 +567,7 @@ namespace BrisaFen.Editor.Prefabs {
 			PrefabOverrideObject prefabOverrideObject = GetObjectOverride(path);
 			if (prefabOverrideObject == null)
 				return null;
-			PrefabOverrideComponent prefabOverrideComponent = prefabOverrideObject.GetComponent(component);
-			if (prefabOverrideComponent == null)
-				return null;
-			return prefabOverrideComponent;
+			return prefabOverrideObject.GetComponent(component);
 		}
 
 		internal PrefabOverrideObject GetObjectOverride(string[] path)

@@ -37,7 +37,7 @@ namespace BrisaFen.Editor.Prefabs
 	        }
 	        
 	        return string.Join("\n", _collection.Select(g =>
-		        $"{(g != null ? $"{g.name}({g.GetInstanceID()}) [{g.GetComponent<Guid>()}]" : "null")}").ToArray());
+		        g != null ? $"{g.name}({g.GetInstanceID()}) [{g.GetComponent<Guid>()}]" : "null").ToArray());
         }
 		
 	}
