@@ -542,16 +542,16 @@ namespace BrisaFen.Editor.Prefabs {
 			{
 				if (_overrideObjects[i].ObjectPath.Length == path.Length)
 				{
-					bool same = false;
+					bool different = false;
 					for (int j = 0; j < _overrideObjects[i].ObjectPath.Length; j++)
 					{
 						if (_overrideObjects[i].ObjectPath[j] != path[j])
 						{
-							same = true;
+							different = true;
 							break;
 						}
 					}
-					if (!same)
+					if (!different)
 					{
 						result = i;
 						break;
@@ -579,12 +579,12 @@ namespace BrisaFen.Editor.Prefabs {
 		/// <summary>
 		/// Searches for the target GameObject at path in the PrefabOverride.
 		/// </summary>
-		public static GameObject GetObjectAtPath(PrefabOverrides properties, string[] path) {
-			if (properties == null || properties.Prefab == null || properties.Prefab.Object == null) {
+		public static GameObject GetObjectAtPath(PrefabOverrides prefabOverrides, string[] path) {
+			if (prefabOverrides == null || prefabOverrides.Prefab == null || prefabOverrides.Prefab.Object == null) {
 				return null;
 			}
 
-			Transform t = properties.Prefab.Transform;
+			Transform t = prefabOverrides.Prefab.Transform;
 
 			for (int i = 0; i < path.Length; i++) {
 				string guid = path[i];
@@ -608,9 +608,9 @@ namespace BrisaFen.Editor.Prefabs {
 		/// itself.
 		/// </summary>
 		internal static Transform GetGameObjectWithGuid(Transform root, string guid) {
-			foreach (var gui in root.GetComponentsInChildren<Guid>(true)) {
-				if (gui.Value == guid) {
-					return gui.transform;
+			foreach (var guidComponent in root.GetComponentsInChildren<Guid>(true)) {
+				if (guidComponent.Value == guid) {
+					return guidComponent.transform;
 				}
 			}
 			return null;
