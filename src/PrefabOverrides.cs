@@ -7,9 +7,6 @@ using UnityEngine;
 
 namespace BrisaFen.Editor.Prefabs {
 	
-	/// <summary>
-	/// The attribute is applied only at class level and is inherited by subclasses.
-	/// </summary>
 	[SaveInParent]
 	[ExecuteInEditMode]
 	public sealed class PrefabOverrides : MonoBehaviour
